@@ -4,7 +4,6 @@ using System.Text;
 using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
 using DD.SysDev.System;
-using DriveTransportServices;
 using ParametersManager.Valorizations.Parameters;
 using ParametersManager.Valorizations.Attributes;
 using AtsOptimumDtmModel.TopologyDataModel;
@@ -23,7 +22,7 @@ namespace AtsOptimumSystemServices
         private readonly string _driveOB1Path = "DEV#Drive$DEV#OB1";
         private readonly string _driveServicesPath = "DEV#Drive$DEV#Services";
         private readonly string _ServiceModulePath = "data\\AtsOptimumDtm.ServiceModule";
-        private readonly string _DeviceModuleToLoadPath = "MDL#Topology|CFG#Drive_Temp|CFG#OB1_Temp|ATB#DeviceModuleToLoad";
+        private readonly string _DeviceModuleToLoadPath = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|CFG#OB1_Temp|ATB#DeviceModuleToLoad";
 
         #endregion
 

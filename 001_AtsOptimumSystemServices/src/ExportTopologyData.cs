@@ -17,7 +17,7 @@ namespace AtsOptimumSystemServices
         /// Reads from the "Current" configuration, not "Temp", so the export shows the board data
         /// held in the Current configuration.
         /// </summary>
-        private readonly string _pathCurrentOb1Identification = "MDL#Topology|CFG#Drive_Current|CFG#OB1_Current|PRM#OB1_Identification|";
+        private readonly string _pathCurrentOb1Identification = "MDL#Topology|CFG#System_Current|CFG#Drive_Current|CFG#OB1_Current|PRM#OB1_Identification|";
         private IParameter _ob1IdentificationParameter;
         private const string Ob1ReferencePath = "OB1_Reference";
         private const string Ob1NamePath = "OB1_Name";

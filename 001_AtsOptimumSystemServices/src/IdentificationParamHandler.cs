@@ -23,12 +23,12 @@ namespace AtsOptimumSystemServices
         /// <summary>
         /// Temporary identification parameter path.
         /// </summary>
-        protected override string TempIdentificationParameterPath => "MDL#Topology|CFG#Drive_Temp|PRM#Drive_Identification";
+        protected override string TempIdentificationParameterPath => "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|PRM#Drive_Identification";
 
         /// <summary>
         /// Current identification parameter path.
         /// </summary>
-        protected override string CurrentIdentificationParameterPath => "MDL#Topology|CFG#Drive_Current|PRM#Drive_Identification";
+        protected override string CurrentIdentificationParameterPath => "MDL#Topology|CFG#System_Current|CFG#Drive_Current|PRM#Drive_Identification";
 
         /// <summary>
         /// Constructor of IdentificationParamHandler class.

@@ -1,6 +1,5 @@
 using AtsOptimumDtmConstants;
 using AtsOptimumSystemServices.Properties;
-using CommonParameterTemplates.IhmObserver.AttributeBehaviours;
 using DD.SysDev.Architecture;
 using DriveTransportServices.DriveTransportTypes;
 using ParametersManager.Architecture;
@@ -14,7 +13,6 @@ using System.Globalization;
 using System.Text;
 using System.Xml;
 using Tools.Xml;
-using Tools.Xml.Extensions;
 namespace AtsOptimumSystemServices
 {
     /// <summary>

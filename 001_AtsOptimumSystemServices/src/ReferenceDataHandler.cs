@@ -164,7 +164,7 @@ namespace AtsOptimumSystemServices
             {
                 // Read from the system brick (the parent), not from the drive brick that owns the
                 // communication link.
-                string driveRefDtmPath = "MDL#Topology|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_Reference";
+                string driveRefDtmPath = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_Reference";
                 IAttribute driveRef = _systemBrickInstance?.ParametersManager?.GetAttribute(driveRefDtmPath);
                 if (driveRef != null)
                 {

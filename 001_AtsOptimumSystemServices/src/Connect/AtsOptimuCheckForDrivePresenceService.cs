@@ -1,6 +1,5 @@
 using ArchitectureLayer.Architecture.Attributes;
 using ArchitectureLayer.Services;
-using DD.G04.GUI.Simple.PanelContainer.Region;
 using DD.SysDev.System;
 using System;
 using ArchitectureLayer.Architecture;

@@ -1,8 +1,6 @@
 using ArchitectureLayer.Services;
 using CommonDtmServices.ControlPanel;
-using CommonParametersManager.ValueObjects;
 using GUILibraryInterfaces.Common.PropertyModel;
-using GUILibraryInterfaces.Common.TransverseDataManagement;
 using System;
 
 namespace AtsOptimumSystemServices.ControlPanel

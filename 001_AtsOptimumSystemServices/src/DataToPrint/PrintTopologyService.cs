@@ -1,9 +1,6 @@
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
-using DD.G04.GUI.Simple.PanelContainer;
-using DD.G04.GUI.Simple.PanelContainer.Region;
 using DD.SysDev.System;
-using GUILibraryInterfaces.BaseClassContainer;
 using ParametersManager.Architecture;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Parameters;

@@ -1,4 +1,4 @@
-using CommonUtilities;
+using CommonDtmShared.HandlerUtilities;
 using GUILibraryInterfaces.Common.ControlModel;
 using GUILibraryInterfaces.Common.PropertyModel;
 using GUILibraryInterfaces.DialogBox;

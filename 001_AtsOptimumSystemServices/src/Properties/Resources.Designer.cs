@@ -110,7 +110,7 @@ namespace AtsOptimumSystemServices.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A recorder at the same channel is already open..
+        ///   Looks up a localized string similar to CANopen.
         /// </summary>
         internal static string CanOpen {
             get {
@@ -410,7 +410,7 @@ namespace AtsOptimumSystemServices.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to EtherNet/IP.
+        ///   Looks up a localized string similar to ModbusTCP.
         /// </summary>
         internal static string ModbusTcp {
             get {
@@ -694,6 +694,24 @@ namespace AtsOptimumSystemServices.Properties {
         internal static string Profinet {
             get {
                 return ResourceManager.GetString("Profinet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 6CD80F51-019D-4E60-AEAC-B10144943B4B.
+        /// </summary>
+        internal static string ProdIdEtherNetIp {
+            get {
+                return ResourceManager.GetString("ProdIdEtherNetIp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 59629A41-285F-11DB-A98B-0800200C9A66.
+        /// </summary>
+        internal static string ProdIdModbusTcp {
+            get {
+                return ResourceManager.GetString("ProdIdModbusTcp", resourceCulture);
             }
         }
         

@@ -1,12 +1,9 @@
 using ArchitectureLayer.Architecture;
-using BasicTypes;
 using CommonDtmServices;
-using DD.SysDev;
 using DD.SysDev.Architecture;
 using DD.SysDev.System;
 using ParametersManager.Valorizations.Attributes;
 using System;
-using Tools.Presentation;
 
 
 namespace AtsOptimumSystemServices.ServiceAuthorizationChecker

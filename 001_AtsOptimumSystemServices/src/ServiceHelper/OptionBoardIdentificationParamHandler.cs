@@ -13,8 +13,8 @@ namespace AtsOptimumSystemServices.ServiceHelper
         /// Uses 'new' to hide the base constants of the same name; only the overridden properties
         /// below make the base class use these paths.
         /// </summary>
-        public new const string PathTempOB1Identification = "MDL#Topology|CFG#Drive_Temp|CFG#OB1_Temp|PRM#OB1_Identification";
-        public new const string PathCurrentOB1Identification = "MDL#Topology|CFG#Drive_Current|CFG#OB1_Current|PRM#OB1_Identification";
+        public new const string PathTempOB1Identification = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|CFG#OB1_Temp|PRM#OB1_Identification";
+        public new const string PathCurrentOB1Identification = "MDL#Topology|CFG#System_Current|CFG#Drive_Current|CFG#OB1_Current|PRM#OB1_Identification";
 
         public OptionBoardIdentificationParamHandler(IDeviceBrick deviceBrick)
             : base(deviceBrick)

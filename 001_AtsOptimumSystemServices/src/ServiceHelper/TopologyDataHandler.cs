@@ -7,9 +7,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Xml;
-using DD.SysDev.Device;
-using Tools;
-using Tools.Presentation.DynamicControls.ControlParameterGroup;
 
 namespace AtsOptimumSystemServices.ServiceHelper
 {
@@ -24,7 +21,7 @@ namespace AtsOptimumSystemServices.ServiceHelper
         private const string FwVersionPath = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_Firmware Version";
         private const string SlotAPath = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_O1CT";
         private const string MlfaPath = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_MLFA1";
-        private const string SlotName = "MDL#Topology|CFG#OB1_Temp|PRM#OB1_Identification|ATB#OB1_Name";
+        private const string SlotName = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|CFG#OB1_Temp|PRM#OB1_Identification|ATB#OB1_Name";
         private const string StandardModePath = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_IsStandardMode";
         readonly IDeviceBrick deviceBrickInstance;
         readonly SystemDeviceBrick systemDeviceInstance;

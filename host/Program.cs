@@ -1,0 +1,154 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DD.FM;
+using GUILibraryInterfaces.DialogBox;
+using Stubs;
+
+namespace AtsOptimumHost
+{
+    /// <summary>
+    /// The start: does the host's part and no more. It builds the stand-in system on the plug-in
+    /// folder and a drive file, runs one service by its id, and prints the result, the messages and
+    /// notifications, and every model attribute that changed.
+    /// </summary>
+    internal static class Program
+    {
+        private const string Usage =
+            "AtsOptimumHost <service-id> [arguments...] [--drive FILE] [--answer PANEL=VALUE]... [--set PATH=VALUE]...\n" +
+            "AtsOptimumHost --show <DialogName> [--drive FILE] [--set PATH=VALUE]...\n" +
+            "AtsOptimumHost --filter <chain> [firmware=V] [reference=R] [current=A] [search=TEXT]\n" +
+            "AtsOptimumHost --mydevice [--drive FILE] [--set PATH=VALUE]...\n" +
+            "Arguments true and false are passed as booleans; MessageBox=YES|NO answers question boxes.";
+
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            var folder = AppDomain.CurrentDomain.BaseDirectory;
+            var driveFile = Path.Combine(folder, "ATS490-OptionBoard135.drive");
+            var answers = new Dictionary<string, string>();
+            var settings = new List<KeyValuePair<string, string>>();
+            var command = new List<string>();
+            for (var i = 0; i < args.Length; i++)
+            {
+                if ((args[i] == "--drive" || args[i] == "--answer" || args[i] == "--set") && i + 1 < args.Length)
+                {
+                    var value = args[++i];
+                    var pair = value.Split(new[] { '=' }, 2);
+                    if (args[i - 1] == "--drive")
+                    {
+                        driveFile = value;
+                    }
+                    else if (args[i - 1] == "--answer")
+                    {
+                        answers[pair[0]] = pair.Length > 1 ? pair[1] : string.Empty;
+                    }
+                    else
+                    {
+                        settings.Add(new KeyValuePair<string, string>(pair[0], pair.Length > 1 ? pair[1] : string.Empty));
+                    }
+                }
+                else
+                {
+                    command.Add(args[i]);
+                }
+            }
+            if (command.Count == 0)
+            {
+                Console.Error.WriteLine(Usage);
+                return 2;
+            }
+
+            var host = new StandInHost(folder, driveFile);
+            foreach (var setting in settings)
+            {
+                var attribute = host.Topology.parameterManagerPort.GetAttribute(setting.Key)
+                    ?? host.Environment.parameterManagerPort.GetAttribute(setting.Key)
+                    ?? host.DriveParameters.parameterManagerPort.GetAttribute(setting.Key);
+                if (attribute == null)
+                {
+                    Console.Error.WriteLine("No attribute " + setting.Key);
+                    return 2;
+                }
+                attribute.ChangeFrom(null, setting.Value);
+                attribute.ApplyChanges();
+            }
+            foreach (var answer in answers)
+            {
+                host.Functions.Answers[answer.Key] = ParseAnswer(answer.Key, answer.Value);
+            }
+
+            var before = host.Snapshot();
+            var arguments = command.Skip(1).ToArray();
+            object result;
+            switch (command[0])
+            {
+                case "--show":
+                    return DialogWindow.Show(host, arguments);
+                case "--filter":
+                    result = TopologyPanel.Filter(host, arguments);
+                    break;
+                case "--mydevice":
+                    result = MyDevicePanel.Print(host);
+                    break;
+                default:
+                    result = host.Run(command[0], arguments.Select(ParseArgument).ToArray());
+                    break;
+            }
+
+            Console.WriteLine("Result:");
+            Print(result, "  ");
+            Console.WriteLine("Messages and panels:");
+            host.Functions.Shown.ForEach(shown => Console.WriteLine("  " + shown));
+            Console.WriteLine("Notifications:");
+            host.Kernel.ServicesManager.Notifications.ForEach(notification => Console.WriteLine("  " + notification));
+            Console.WriteLine("Changed attributes:");
+            foreach (var after in host.Snapshot().Where(after => before[after.Key] != after.Value))
+            {
+                Console.WriteLine("  " + after.Key + " = " + before[after.Key] + " -> " + after.Value);
+            }
+            return 0;
+        }
+
+        private static object ParseArgument(string argument) =>
+            argument == "true" ? true : argument == "false" ? (object)false : argument;
+
+        /// <summary>A panel answer: a number, a dialog result (Ok, Cancel) or text such as DTM; MessageBox takes YES or NO.</summary>
+        private static object ParseAnswer(string panel, string value)
+        {
+            if (panel == "MessageBox")
+            {
+                return (MsgBt)Enum.Parse(typeof(MsgBt), value, true);
+            }
+            if (int.TryParse(value, out var number))
+            {
+                return number;
+            }
+            return Enum.IsDefined(typeof(DialogBoxResult), value) ? Enum.Parse(typeof(DialogBoxResult), value) : (object)value;
+        }
+
+        private static void Print(object value, string indent)
+        {
+            if (value is IDictionary dictionary)
+            {
+                foreach (DictionaryEntry entry in dictionary)
+                {
+                    Console.WriteLine(indent + entry.Key + " = " + entry.Value);
+                }
+            }
+            else if (value is IEnumerable items && !(value is string))
+            {
+                foreach (var item in items)
+                {
+                    Print(item, indent + (item is IEnumerable && !(item is string) ? "  " : string.Empty));
+                }
+            }
+            else
+            {
+                Console.WriteLine(indent + (value ?? "null"));
+            }
+        }
+    }
+}

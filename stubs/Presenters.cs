@@ -1,0 +1,78 @@
+// Stand-in for the host framework's rule engine and "My Device" presenters (skeleton; see issue 8).
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace RuleEngine
+{
+    public interface IRule
+    {
+        void Execute();
+    }
+
+    public interface IRuleEngineFactory
+    {
+        RulesManager GetRulesManager();
+    }
+
+    public class RulesManager
+    {
+        public Dictionary<string, List<IRule>> Rules { get; } = new Dictionary<string, List<IRule>>();
+
+        public void AddRule(string contextName, List<IRule> rules) => Rules[contextName] = rules;
+    }
+}
+
+namespace CommonDtmShared.MyDevice
+{
+    public class DeviceInformationStructureModel
+    {
+        public enum Alignment
+        {
+            Left,
+            Center
+        }
+
+        public string Material { get; set; }
+        public string Slot { get; set; }
+        public bool CanBeHidden { get; set; }
+        public Image HelpLinkOpen { get; set; }
+        public Image HelpLinkUpload { get; set; }
+        public Alignment DataAlignment { get; set; }
+    }
+}
+
+namespace CommonDtmPresenter.MyDevice.InformationTopology
+{
+    using CommonDtmShared.MyDevice;
+
+    public abstract class HelpDocumentBusinessPresenter
+    {
+        protected Dictionary<string, string> _fieldbusReferenceAndHelpFileReferenceDict;
+
+        protected abstract bool InitializeHelpFile();
+    }
+
+    public abstract class MyDeviceEmbeddedBoardCommunicationBusinessPresenter
+    {
+        protected abstract int IndexEmb { get; }
+        protected abstract int IndexModbusFieldbus { get; }
+        protected abstract int IndexModbusHMI { get; }
+        protected abstract int IndexOb1 { get; }
+    }
+
+    public abstract class MyDeviceInformationEmbeddedCommBusinessPresenter
+    {
+        protected abstract int RowEmbeddedBoard { get; }
+        protected abstract int RowDisplayTerminal { get; }
+        protected abstract int RowOb1 { get; }
+        protected abstract int RowSafetyBoard { get; }
+
+        protected virtual void InitializeDeviceInformation()
+        {
+        }
+
+        protected void AddDeviceInformation(DeviceInformationStructureModel information)
+        {
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using Stubs;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AtsOptimum.Tests
+{
+    /// <summary>Builds the stand-in system as the host does, on a drive file of tests/AtsOptimum.Tests/Drives.</summary>
+    internal static class TestSystem
+    {
+        public static string Folder => AppDomain.CurrentDomain.BaseDirectory;
+
+        public static StandInHost Create(string driveFile = "ATS490-OptionBoard135.drive")
+        {
+            var drive = Path.Combine(Folder, "Drives", driveFile);
+            return new StandInHost(Folder, File.Exists(drive) ? drive : Path.Combine(Folder, driveFile));
+        }
+
+        /// <summary>The value of a model attribute, whichever model holds it.</summary>
+        public static string Value(this StandInHost host, string path) =>
+            (host.Topology.parameterManagerPort.GetAttribute(path)
+             ?? host.Environment.parameterManagerPort.GetAttribute(path)
+             ?? host.DriveParameters.parameterManagerPort.GetAttribute(path))?.AsString();
+
+        public static void Set(this StandInHost host, string path, object value) =>
+            (host.Topology.parameterManagerPort.GetAttribute(path)
+             ?? host.Environment.parameterManagerPort.GetAttribute(path)
+             ?? host.DriveParameters.parameterManagerPort.GetAttribute(path)).ChangeFrom(null, value);
+    }
+}
