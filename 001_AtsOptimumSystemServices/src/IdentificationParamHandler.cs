@@ -100,7 +100,7 @@ namespace AtsOptimumSystemServices
                 if (serviceResult != null && serviceResult.Length == expectedResultLength)
                 {
                     var readValue = serviceResult[0];
-                    // The serial number is taken with length 14 from the object.
+                    // The serial number starts at byte 14 of the object.
                     sn = CommonUtilities.GetSerialNumber(readValue, 14);
                     UpdateParameter(nomClepSn, sn);
                     operationResult = true;
@@ -186,8 +186,8 @@ namespace AtsOptimumSystemServices
                     displayedDeviceFirmware = string.IsNullOrEmpty(displayedDeviceFirmware) ?
                                                    "" : displayedDeviceFirmware;
 
-                    // Control and power boards use a serial number length of 10; embedded and
-                    // display boards use 30.
+                    // Control and power boards hold the serial number from byte 10; embedded and
+                    // display boards from byte 30.
                     var sn = CommonUtilities.GetSerialNumber(readValue, 10);
                     var chksum = CommonUtilities.FormatGetCheckSumValueToString(readValue, 2);
                     // Version, serial number and checksum are written in this order; an exception
@@ -283,7 +283,7 @@ namespace AtsOptimumSystemServices
                     embeddedBoardSwVer = CommonUtilities.FormatVersionToString(readValue, 4);
                     embeddedBoardSwVer = string.IsNullOrEmpty(embeddedBoardSwVer) ? "" : embeddedBoardSwVer;
 
-                    // Embedded and display boards report a longer serial number, taken with length
+                    // Embedded and display boards hold the serial number further on, from byte
                     // 30.
                     embeddedBoardSerialNumber = CommonUtilities.GetSerialNumber(readValue, 30);
                     embeddedBoardSerialNumber = string.IsNullOrEmpty(embeddedBoardSerialNumber) ? "" : embeddedBoardSerialNumber;

@@ -18,6 +18,21 @@ namespace AtsOptimum.Tests
             return new StandInHost(Folder, File.Exists(drive) ? drive : Path.Combine(Folder, driveFile));
         }
 
+        /// <summary>The sample drive with these drive file lines added; a key given again replaces the sample's.</summary>
+        public static StandInHost CreateWith(params string[] driveLines)
+        {
+            var drive = Path.GetTempFileName();
+            File.WriteAllText(drive, File.ReadAllText(Path.Combine(Folder, "ATS490-OptionBoard135.drive")) + string.Join("\n", driveLines) + "\n");
+            try
+            {
+                return new StandInHost(Folder, drive);
+            }
+            finally
+            {
+                File.Delete(drive);
+            }
+        }
+
         /// <summary>The value of a model attribute, whichever model holds it.</summary>
         public static string Value(this StandInHost host, string path) =>
             (host.Topology.parameterManagerPort.GetAttribute(path)
