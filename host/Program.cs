@@ -3,7 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using AtsOptimumDtmModel.TopologyDataModel;
+using AtsOptimumSystemServices;
+using AtsOptimumSystemServices.ServiceHelper;
 using DD.FM;
+using DD.ProtMgr.Architecture;
 using GUILibraryInterfaces.DialogBox;
 using Stubs;
 
@@ -21,6 +25,8 @@ namespace AtsOptimumHost
             "AtsOptimumHost --show <DialogName> [--drive FILE] [--set PATH=VALUE]...\n" +
             "AtsOptimumHost --filter <chain> [firmware=V] [reference=R] [current=A] [search=TEXT]\n" +
             "AtsOptimumHost --mydevice [--drive FILE] [--set PATH=VALUE]...\n" +
+            "AtsOptimumHost --import FILE   (a project file in the drive file format: object.1 reference, object.3 compatibility block)\n" +
+            "AtsOptimumHost --checkaddress [--drive FILE] [--answer AddressMismatchWarningDialog=DTM] [--set PATH=VALUE]...\n" +
             "Arguments true and false are passed as booleans; MessageBox=YES|NO answers question boxes.";
 
         [STAThread]
@@ -93,6 +99,17 @@ namespace AtsOptimumHost
                 case "--mydevice":
                     result = MyDevicePanel.Print(host);
                     break;
+                case "--import":
+                    result = ImportProject(host, arguments[0]);
+                    break;
+                case "--checkaddress":
+                    // The drive module checks the connection's address in the FDT frame once connected.
+                    host.SystemBrick.PS3FDT = true;
+                    var optionBoardDataHandler = new OptionBoardDataHandler(host.DriveBrick, host.SystemBrick);
+                    var checkDone = optionBoardDataHandler.CheckForCommunicationSettings();
+                    optionBoardDataHandler.UpdateOptionBoardReference();
+                    result = new object[] { checkDone, "connection address " + ((ProtocolsManager)host.SystemBrick.ProtocolsManager).ConnectionAddress };
+                    break;
                 default:
                     result = host.Run(command[0], arguments.Select(ParseArgument).ToArray());
                     break;
@@ -110,6 +127,20 @@ namespace AtsOptimumHost
                 Console.WriteLine("  " + after.Key + " = " + before[after.Key] + " -> " + after.Value);
             }
             return 0;
+        }
+
+        /// <summary>The import of a project file: its compatibility block and reference go to the project's topology.</summary>
+        private static object[] ImportProject(StandInHost host, string projectFile)
+        {
+            var project = new StandInDrive(projectFile);
+            var importDataHandler = new ImportDataHandler(host.SystemBrick);
+            importDataHandler.UpdateTopologyData(importDataHandler.ParseCompatData(project.ReadObject(3)));
+            importDataHandler.UpdateOptionBoardFieldbus();
+            var references = new ReadFirmwareReferenceConfiguration(host.Kernel).Collection.References.Values
+                .SelectMany(catalogue => catalogue.Values).Where(info => info.Reference == project.Reference).Take(1)
+                .ToDictionary(info => info.Reference);
+            importDataHandler.SetIdentificationAttributeValue(references);
+            return new object[] { importDataHandler.GetAttributeValue("Reference") };
         }
 
         private static object ParseArgument(string argument) =>

@@ -460,7 +460,7 @@ namespace AtsOptimumSystemServices
                                 this.systemDeviceBrickInstance.Kernel.ServicesManager.NotifyEvent("OnParameterChanged", "<OnParameterChanged/>");
                             }
 
-                            this.UpdateAddressInfoToFdt(dtmAddress);
+                            this.UpdateAddressInfoToFdt(dtmEmbeddedAddressMbTcp);
                         }
                     }
                     else if (isEthOptionCardPresent)
