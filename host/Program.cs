@@ -126,6 +126,13 @@ namespace AtsOptimumHost
             {
                 Console.WriteLine("  " + after.Key + " = " + before[after.Key] + " -> " + after.Value);
             }
+            Console.WriteLine("Host:");
+            host.SystemBrick.TopologyActions.ForEach(action => Console.WriteLine("  " + action));
+            host.DriveBrick.ServiceCalls.ForEach(call => Console.WriteLine("  DEV#Drive " + call));
+            if (host.SystemBrick.ModeChangingBetweenStandardAndExpert)
+            {
+                Console.WriteLine("  ModeChangingBetweenStandardAndExpert");
+            }
             return 0;
         }
 

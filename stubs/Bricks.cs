@@ -83,7 +83,9 @@ namespace DD.SysDev.Architecture
 
         public IProtocolsManagerPort ProtocolManager => ProtocolsManager;
         public bool ModeChangingBetweenStandardAndExpert { get; set; }
-        public bool IsInSynchroMode { get; set; }
+        /// <summary>Connected to the drive: the environment's Synchronized state is YES.</summary>
+        public bool IsInSynchroMode =>
+            ExtraDataParametersManager?.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#Synchronized|ATB#value")?.AsString() == "YES";
         public bool TopologyCreated { get; set; } = true;
 
         /// <summary>True when the host is the FDT frame that shows no messages of its own.</summary>
