@@ -27,6 +27,7 @@ namespace AtsOptimumHost
             "AtsOptimumHost --mydevice [--drive FILE] [--set PATH=VALUE]...\n" +
             "AtsOptimumHost --import FILE   (a project file in the drive file format: object.1 reference, object.3 compatibility block)\n" +
             "AtsOptimumHost --checkaddress [--drive FILE] [--answer AddressMismatchWarningDialog=DTM] [--set PATH=VALUE]...\n" +
+            "Steps separated by + run one after the other on the same system.\n" +
             "Arguments true and false are passed as booleans; MessageBox=YES|NO answers question boxes.";
 
         [STAThread]
@@ -87,36 +88,25 @@ namespace AtsOptimumHost
             }
 
             var before = host.Snapshot();
-            var arguments = command.Skip(1).ToArray();
-            object result;
-            switch (command[0])
+            var driveBefore = new Dictionary<string, string>(host.Drive.Settings);
+            if (command[0] == "--show")
             {
-                case "--show":
-                    return DialogWindow.Show(host, arguments);
-                case "--filter":
-                    result = TopologyPanel.Filter(host, arguments);
-                    break;
-                case "--mydevice":
-                    result = MyDevicePanel.Print(host);
-                    break;
-                case "--import":
-                    result = ImportProject(host, arguments[0]);
-                    break;
-                case "--checkaddress":
-                    // The drive module checks the connection's address in the FDT frame once connected.
-                    host.SystemBrick.PS3FDT = true;
-                    var optionBoardDataHandler = new OptionBoardDataHandler(host.DriveBrick, host.SystemBrick);
-                    var checkDone = optionBoardDataHandler.CheckForCommunicationSettings();
-                    optionBoardDataHandler.UpdateOptionBoardReference();
-                    result = new object[] { checkDone, "connection address " + ((ProtocolsManager)host.SystemBrick.ProtocolsManager).ConnectionAddress };
-                    break;
-                default:
-                    result = host.Run(command[0], arguments.Select(ParseArgument).ToArray());
-                    break;
+                return DialogWindow.Show(host, command.Skip(1).ToArray());
+            }
+            // Several steps run one after the other on the same system when "+" separates them.
+            var step = new List<string>();
+            foreach (var word in command.Concat(new[] { "+" }))
+            {
+                if (word != "+")
+                {
+                    step.Add(word);
+                    continue;
+                }
+                Console.WriteLine("Result of " + step[0] + ":");
+                Print(Run(host, step[0], step.Skip(1).ToArray()), "  ");
+                step.Clear();
             }
 
-            Console.WriteLine("Result:");
-            Print(result, "  ");
             Console.WriteLine("Messages and panels:");
             host.Functions.Shown.ForEach(shown => Console.WriteLine("  " + shown));
             Console.WriteLine("Notifications:");
@@ -129,11 +119,41 @@ namespace AtsOptimumHost
             Console.WriteLine("Host:");
             host.SystemBrick.TopologyActions.ForEach(action => Console.WriteLine("  " + action));
             host.DriveBrick.ServiceCalls.ForEach(call => Console.WriteLine("  DEV#Drive " + call));
+            foreach (var setting in host.Drive.Settings.Where(setting => !driveBefore.TryGetValue(setting.Key, out var old) || old != setting.Value))
+            {
+                Console.WriteLine("  drive " + setting.Key + " = " + (driveBefore.TryGetValue(setting.Key, out var old) ? old : string.Empty) + " -> " + setting.Value);
+            }
+            foreach (var file in host.Drive.Files)
+            {
+                Console.WriteLine("  drive file " + file.Key + " (" + file.Value.Length + " bytes)");
+            }
             if (host.SystemBrick.ModeChangingBetweenStandardAndExpert)
             {
                 Console.WriteLine("  ModeChangingBetweenStandardAndExpert");
             }
             return 0;
+        }
+
+        private static object Run(StandInHost host, string command, string[] arguments)
+        {
+            switch (command)
+            {
+                case "--filter":
+                    return TopologyPanel.Filter(host, arguments);
+                case "--mydevice":
+                    return MyDevicePanel.Print(host);
+                case "--import":
+                    return ImportProject(host, arguments[0]);
+                case "--checkaddress":
+                    // The drive module checks the connection's address in the FDT frame once connected.
+                    host.SystemBrick.PS3FDT = true;
+                    var optionBoardDataHandler = new OptionBoardDataHandler(host.DriveBrick, host.SystemBrick);
+                    var checkDone = optionBoardDataHandler.CheckForCommunicationSettings();
+                    optionBoardDataHandler.UpdateOptionBoardReference();
+                    return new object[] { checkDone, "connection address " + ((ProtocolsManager)host.SystemBrick.ProtocolsManager).ConnectionAddress };
+                default:
+                    return host.Run(command, arguments.Select(ParseArgument).ToArray());
+            }
         }
 
         /// <summary>The import of a project file: its compatibility block and reference go to the project's topology.</summary>

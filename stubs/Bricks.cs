@@ -98,7 +98,16 @@ namespace DD.SysDev.Architecture
 
         public void PrepareForEditTopology(bool edit) => TopologyActions.Add("PrepareForEditTopology(" + edit + ")");
 
-        public void ApplyTopology(bool apply) => TopologyActions.Add("ApplyTopology(" + apply + ")");
+        /// <summary>The host picks the modules of the new topology, then the modules to unload and load.</summary>
+        public void ApplyTopology(bool apply)
+        {
+            Kernel.ServicesManager.GetService("GetDevicesModulesToLoad")?.Execute();
+            var modules = Kernel.ServicesManager.GetService("TopologyService")?.Execute();
+            TopologyActions.Add("ApplyTopology(" + apply + ")" + (modules == null ? string.Empty : ": unload " + Modules(modules[0]) + "; load " + Modules(modules[1])));
+        }
+
+        private static string Modules(object devices) =>
+            "{" + string.Join(", ", ((IDictionary<string, string>)devices).Select(device => device.Key + " = " + device.Value)) + "}";
     }
 
     /// <summary>Runs a connection step on the sub-device service of the same id.</summary>

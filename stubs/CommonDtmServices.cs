@@ -215,11 +215,15 @@ namespace CommonDtmServices.ExportTopology
     public class StructureTable
     {
         public List<StructureTableDataModel> StructureData { get; } = new List<StructureTableDataModel>();
+
+        public override string ToString() => "Structure:\n    " + string.Join("\n    ", StructureData);
     }
 
     public class CommunicationTable
     {
         public List<CommunicationTableDataModel> CommunicationData { get; } = new List<CommunicationTableDataModel>();
+
+        public override string ToString() => "Communication:\n    " + string.Join("\n    ", CommunicationData);
     }
 
     /// <summary>
