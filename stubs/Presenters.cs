@@ -1,4 +1,5 @@
-// Stand-in for the host framework's rule engine and "My Device" presenters (skeleton; see issue 8).
+// Stand-in for the host framework's rule engine (the rules manager runs a named rule chain) and
+// "My Device" presenters (skeleton; see issue 8).
 using System.Collections.Generic;
 using System.Drawing;
 
@@ -14,11 +15,15 @@ namespace RuleEngine
         RulesManager GetRulesManager();
     }
 
+    /// <summary>Keeps the named rule chains; the host's panel runs one by name when the user changes a choice.</summary>
     public class RulesManager
     {
         public Dictionary<string, List<IRule>> Rules { get; } = new Dictionary<string, List<IRule>>();
 
         public void AddRule(string contextName, List<IRule> rules) => Rules[contextName] = rules;
+
+        /// <summary>Runs the rules of the chain in list order.</summary>
+        public void ExecuteRules(string contextName) => Rules[contextName].ForEach(rule => rule.Execute());
     }
 }
 

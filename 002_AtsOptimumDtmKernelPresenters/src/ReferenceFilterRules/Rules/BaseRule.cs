@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using AtsOptimumDtmModel;
 using AtsOptimumDtmModel.TopologyDataModel;
 using RuleEngine;
@@ -6,7 +7,9 @@ using RuleEngine;
 namespace AtsOptimumDtmKernelPresenters.ReferenceFilterRules.Rules
 {
     /// <summary>
-    /// Skeleton; see issue 8.
+    /// A rule of the reference filter: it narrows one choice of the topology model from the
+    /// catalogue and the other choices made. No firmware version chosen means every version of the
+    /// catalogue.
     /// </summary>
     public abstract class BaseRule : IRule
     {
@@ -21,9 +24,24 @@ namespace AtsOptimumDtmKernelPresenters.ReferenceFilterRules.Rules
 
         public abstract void Execute();
 
+        /// <summary>
+        /// The chosen firmware version, or every version of the catalogue, oldest first, when none
+        /// is chosen; a version the catalogue does not hold gives none.
+        /// </summary>
+        protected IEnumerable<string> GetCurrentFirmwareVersions()
+        {
+            string firmwareVersion = CurrentTopologyData.CurrentFirmwareVersion;
+            return FirmwareReferenceCollection.FirmwareVersions
+                .Where(version => string.IsNullOrEmpty(firmwareVersion) || version == firmwareVersion);
+        }
+
+        /// <summary>
+        /// The catalogue references of the current firmware versions; a reference of several
+        /// versions comes once for each.
+        /// </summary>
         protected IEnumerable<ReferenceInfo> GetListOfReferencesForCurrentFirmware()
         {
-            return new List<ReferenceInfo>();
+            return GetCurrentFirmwareVersions().SelectMany(version => FirmwareReferenceCollection.References[version].Values);
         }
     }
 }

@@ -1,10 +1,11 @@
+using System;
 using AtsOptimumDtmModel;
 using AtsOptimumDtmModel.TopologyDataModel;
 
 namespace AtsOptimumDtmKernelPresenters.ReferenceFilterRules.Rules
 {
     /// <summary>
-    /// Skeleton; see issue 8.
+    /// Offers every firmware version of the catalogue, oldest first.
     /// </summary>
     public class FirmWareVersionRuleContext : BaseRule
     {
@@ -15,6 +16,12 @@ namespace AtsOptimumDtmKernelPresenters.ReferenceFilterRules.Rules
 
         public override void Execute()
         {
+            try
+            {
+                CurrentTopologyData.AvailableFirmwareVersions.Clear();
+                CurrentTopologyData.AvailableFirmwareVersions.AddRange(FirmwareReferenceCollection.FirmwareVersions);
+            }
+            catch (Exception) { }
         }
     }
 }

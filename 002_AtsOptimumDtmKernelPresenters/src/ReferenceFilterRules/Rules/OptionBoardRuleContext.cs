@@ -1,10 +1,12 @@
+using System;
+using System.Linq;
 using AtsOptimumDtmModel;
 using AtsOptimumDtmModel.TopologyDataModel;
 
 namespace AtsOptimumDtmKernelPresenters.ReferenceFilterRules.Rules
 {
     /// <summary>
-    /// Skeleton; see issue 8.
+    /// Offers the option boards the current firmware supports.
     /// </summary>
     public class OptionBoardRuleContext : BaseRule
     {
@@ -15,6 +17,13 @@ namespace AtsOptimumDtmKernelPresenters.ReferenceFilterRules.Rules
 
         public override void Execute()
         {
+            try
+            {
+                CurrentTopologyData.AvailableOptionBoards.Clear();
+                CurrentTopologyData.AvailableOptionBoards.AddRange(GetCurrentFirmwareVersions()
+                    .SelectMany(version => FirmwareReferenceCollection.OptionBoards[version]).Distinct());
+            }
+            catch (Exception) { }
         }
     }
 }
