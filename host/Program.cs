@@ -189,7 +189,11 @@ namespace AtsOptimumHost
 
         private static void Print(object value, string indent)
         {
-            if (value is IDictionary dictionary)
+            if (value is byte[] bytes)
+            {
+                Console.WriteLine(indent + bytes.Length + " bytes");
+            }
+            else if (value is IDictionary dictionary)
             {
                 foreach (DictionaryEntry entry in dictionary)
                 {

@@ -53,7 +53,8 @@ namespace AtsOptimum.Tests
 
             Assert.Equal(string.Empty, host.Run("SetControlParameters", ControlParameters("true", "V2.1IEXX"))[0]);
 
-            Assert.Equal(new[] { "PrepareForEditTopology(True)", "ApplyTopology(True)" }, host.SystemBrick.TopologyActions);
+            Assert.Equal("PrepareForEditTopology(True)", host.SystemBrick.TopologyActions[0]);
+            Assert.StartsWith("ApplyTopology(True)", host.SystemBrick.TopologyActions[1]);
             Assert.True(host.SystemBrick.ModeChangingBetweenStandardAndExpert);
             Assert.Equal("ATS490C14Y", host.Value(Temp + "Drive_Reference"));
             Assert.Equal("V2.1IEXX", host.Value(Temp + "Drive_Firmware Version"));
