@@ -154,7 +154,7 @@ namespace AtsOptimumSystemServices.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Drive communication state : {0}.
+        ///   Looks up a localized string similar to Modbus.
         /// </summary>
         internal static string DriveCommunication {
             get {
