@@ -30,6 +30,8 @@ namespace AtsOptimum.Tests
             Assert.Equal("EthernetIP/ModbusTCP", host.Value(TempOb1 + "OB1_Fieldbus"));
             Assert.Equal("192.168.1.20", host.Value(TempOb1 + "OB1_FieldbusAddress"));
             Assert.Equal("192.168.1.10", host.Value(Temp + "Drive_Embedded Card Fieldbus Address"));
+            Assert.Equal("Modbus", host.Value(Temp + "Drive_Fieldbus"));
+            Assert.Equal("3", host.Value(Temp + "Drive_FieldbusAddress"));
             Assert.Equal("1", host.Value(Temp + "Drive_VGP"));
             Assert.Equal("1", host.Value("MDL#DeviceParameters|CFG#RAM|PRM#C1CT|ATB#Value"));
             Assert.Equal("Pump station 1", host.Value("MDL#Environment|CFG#ProjectInformation|ATB#DeviceName"));
