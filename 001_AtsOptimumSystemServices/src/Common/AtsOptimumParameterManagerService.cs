@@ -283,9 +283,9 @@ namespace AtsOptimumSystemServices.Common
 
             if (dtmMode != DirectMode)
             {
-                // The same list is passed as both before and after, so each attribute's ModifiedCV
-                // property reflects only its current state.
-                ActionRequestHandler.UpdateModifiedCvPropertyOfAttribute(GetListOfModifiedParameters(),
+                // Cancel leaves nothing modified, so the list after it is empty and the ModifiedCV
+                // property of each attribute modified now is reset.
+                ActionRequestHandler.UpdateModifiedCvPropertyOfAttribute(new List<IAttribute>(),
                     GetListOfModifiedParameters());
             }
 
