@@ -104,6 +104,8 @@ namespace DD.FM.Architecture
         public string Avoidance { get; }
         public string Consequence { get; }
         public string Help { get; }
+
+        public override string ToString() => Type + " " + Title + ": " + Hazard;
     }
 
     public class FunctionsManagerBrick
