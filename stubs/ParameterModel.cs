@@ -277,7 +277,7 @@ namespace ParametersManager.Valorizations.Parameters
         {
         }
 
-        public bool Persisted { get; set; } = true;
+        public bool Persisted => true;
 
         public IAttribute GetAttribute(string id) => Child("ATB", id) as IAttribute;
     }
@@ -322,9 +322,6 @@ namespace ParametersManager.Valorizations.Model
         /// <summary>The folder of the model file; the files the model names sit beside it.</summary>
         public string Folder { get; }
 
-        /// <summary>Device parameters that take one attribute of their value from another parameter.</summary>
-        public Dictionary<Parameter, Dictionary<string, Parameter>> Links { get; } = new Dictionary<Parameter, Dictionary<string, Parameter>>();
-
         public IConfiguration GetConfiguration(string name) => Child("CFG", name) as IConfiguration;
 
         public byte[] GetFileContent(string fileName, string version, string subFolder)
@@ -333,6 +330,7 @@ namespace ParametersManager.Valorizations.Model
             return System.IO.File.Exists(path) ? System.IO.File.ReadAllBytes(path) : null;
         }
 
-        public Dictionary<Parameter, Dictionary<string, Parameter>> GetLinkedParametersWithCustomAttribute() => Links;
+        /// <summary>No parameter of the stand-in models takes an attribute from a custom parameter.</summary>
+        public Dictionary<Parameter, Dictionary<string, Parameter>> GetLinkedParametersWithCustomAttribute() => new Dictionary<Parameter, Dictionary<string, Parameter>>();
     }
 }

@@ -112,10 +112,6 @@ namespace ParametersManager.Architecture
             {
                 var model = new Model((string)element.Attribute("id"), folder);
                 AddChildren(model, element);
-                foreach (var link in element.Descendants("Link"))
-                {
-                    AddLink(model, link);
-                }
                 models.Add(model);
             }
             return models;
@@ -132,7 +128,7 @@ namespace ParametersManager.Architecture
                         AddChildren(parent.Add(new Configuration(id)), child);
                         break;
                     case "Parameter":
-                        AddChildren(parent.Add(new Parameter(id) { Persisted = (bool?)child.Attribute("persisted") ?? true }), child);
+                        AddChildren(parent.Add(new Parameter(id)), child);
                         break;
                     case "DeviceParameter":
                         AddChildren(parent.Add(new DeviceParameter(id)), child);
@@ -180,26 +176,5 @@ namespace ParametersManager.Architecture
             attribute.UpdateRange(range);
             return attribute;
         }
-
-        /// <summary>&lt;Link attribute="Value" parameter="P100"/&gt; inside a device parameter: that
-        /// attribute follows the custom parameter of that id.</summary>
-        private static void AddLink(Model model, XElement link)
-        {
-            var owner = FindParameter(model, (string)link.Parent.Attribute("id"));
-            var source = FindParameter(model, (string)link.Attribute("parameter"));
-            if (owner == null || source == null)
-            {
-                return;
-            }
-            if (!model.Links.TryGetValue(owner, out var links))
-            {
-                model.Links[owner] = links = new Dictionary<string, Parameter>();
-            }
-            links[(string)link.Attribute("attribute")] = source;
-        }
-
-        private static Parameter FindParameter(Element root, string id) =>
-            root.Children.OfType<Parameter>().FirstOrDefault(p => p.Id == id)
-            ?? root.Children.Select(c => FindParameter(c, id)).FirstOrDefault(p => p != null);
     }
 }
