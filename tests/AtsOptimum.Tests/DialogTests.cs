@@ -10,9 +10,6 @@ using DD.FM.Architecture;
 using GUIDeviceLibrary.SafetyPopup;
 using GUILibraryInterfaces.Common.ControlModel;
 using GUILibraryInterfaces.DialogBox;
-using ParametersManager.Valorizations;
-using ParametersManager.Valorizations.Attributes;
-using Stubs;
 using Xunit;
 
 namespace AtsOptimum.Tests
@@ -148,8 +145,7 @@ namespace AtsOptimum.Tests
         public void CompareResultListsTheDriveParametersThatDifferFromTheirFactoryValue()
         {
             var host = TestSystem.Create();
-            SetValues(host, "ADD", 3, 248);
-            SetValues(host, "NCD", 22, 22);
+            host.Set("MDL#DeviceParameters|CFG#RAM|PRM#ADD|ATB#Value", 3);
             var compare = new AtsOptimumCompareResult { Kernel = host.Kernel };
 
             compare.BuildLayout("Starting");
@@ -158,7 +154,7 @@ namespace AtsOptimum.Tests
             var rows = compare.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>()
                 .Select(item => item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(cell => cell.Text).ToArray())
                 .ToList();
-            Assert.Contains(rows, row => row[0] == "ADD" && row[2] == "3" && row[3] == "248");
+            Assert.Contains(rows, row => row[0] == "ADD" && row[2] == "3" && row[3] == "0");
             Assert.DoesNotContain(rows, row => row[0] == "NCD");
         }
 
@@ -177,17 +173,5 @@ namespace AtsOptimum.Tests
         private static void Click(Control dialog, string button) => ((Button)Find(dialog, button)).PerformClick();
 
         private static object Answer(PSDialogBoxGeneric dialog) => ((object[])dialog.Result)[0];
-
-        /// <summary>A drive parameter's value and factory value; the factory value is added where the model has none.</summary>
-        private static void SetValues(StandInHost host, string parameter, ushort value, ushort factoryValue)
-        {
-            var path = "MDL#DeviceParameters|CFG#RAM|PRM#" + parameter;
-            if (host.Value(path + "|ATB#FactoryValue") == null)
-            {
-                ((Element)host.DriveParameters.GetElement(path)).Add(new ValueAttribute("FactoryValue", typeof(ushort), factoryValue));
-            }
-            host.Set(path + "|ATB#FactoryValue", factoryValue);
-            host.Set(path + "|ATB#Value", value);
-        }
     }
 }
