@@ -6,6 +6,7 @@ using System.Linq;
 using AtsOptimumDtmModel.TopologyDataModel;
 using AtsOptimumSystemServices;
 using AtsOptimumSystemServices.ServiceHelper;
+using CommonDtmShared.HandlerUtilities;
 using DD.FM;
 using DD.ProtMgr.Architecture;
 using GUILibraryInterfaces.DialogBox;
@@ -173,7 +174,7 @@ namespace AtsOptimumHost
         private static object ParseArgument(string argument) =>
             argument == "true" ? true : argument == "false" ? (object)false : argument;
 
-        /// <summary>A panel answer: a number, a dialog result (Ok, Cancel) or text such as DTM; MessageBox takes YES or NO.</summary>
+        /// <summary>A panel answer: a number, a dialog result (Ok, Cancel, ResetToFactory) or text such as DTM; MessageBox takes YES or NO.</summary>
         private static object ParseAnswer(string panel, string value)
         {
             if (panel == "MessageBox")
@@ -184,7 +185,8 @@ namespace AtsOptimumHost
             {
                 return number;
             }
-            return Enum.IsDefined(typeof(DialogBoxResult), value) ? Enum.Parse(typeof(DialogBoxResult), value) : (object)value;
+            return Enum.IsDefined(typeof(DialogBoxResult), value) ? Enum.Parse(typeof(DialogBoxResult), value)
+                : Enum.IsDefined(typeof(DriveInFaultResultDialogBox), value) ? Enum.Parse(typeof(DriveInFaultResultDialogBox), value) : (object)value;
         }
 
         private static void Print(object value, string indent)

@@ -2,15 +2,18 @@
 // mismatch data, the fault dialog results and the XML buffer writer.
 using System.Text;
 using System.Xml;
+using CommonDtmShared.HandlerUtilities;
 using DD.SysDev.Architecture;
 using DriveTransportServices.DriveTransportTypes;
+using GUILibraryInterfaces.DialogBox;
 
 namespace CommonDtmShared
 {
     /// <summary>
     /// Reads the drive's status through the protocol manager. In the stand-in drive the status word
     /// sits at 3201 (bit 2 motor running, bit 3 configuration fault, bit 11 current injected, bit 12
-    /// CFF2 fault) and the number of open sessions at 64000.
+    /// CFF2 fault) and the number of open sessions at 64000. The two fault checks answer whether the
+    /// operation may go on: true with no fault, else the user's answer to the plug-in's fault panel.
     /// </summary>
     public class DeviceStatusHandler
     {
@@ -22,27 +25,34 @@ namespace CommonDtmShared
         private const uint Cff2FaultBit = 1 << 12;
 
         private readonly IDeviceBrick _deviceBrick;
+        private readonly SystemDeviceBrick _systemDeviceBrick;
 
         public DeviceStatusHandler(IDeviceBrick deviceBrick, SystemDeviceBrick systemDeviceBrick)
         {
             _deviceBrick = deviceBrick;
+            _systemDeviceBrick = systemDeviceBrick;
         }
 
-        public bool Released { get; private set; }
-
-        public void ReleaseDriveStatusHandler() => Released = true;
+        public void ReleaseDriveStatusHandler()
+        {
+        }
 
         public bool CanReadDriveStatus() => Read(StatusWordAddress) != null;
 
         public bool IsSecondSession() => Read(OpenSessionsAddress) > 1;
 
-        public bool IsDriveInConfigurationFault(string operation) => StatusBit(ConfigurationFaultBit);
+        public bool IsDriveInConfigurationFault(string operation) =>
+            !StatusBit(ConfigurationFaultBit) || DriveInFaultResultDialogBox.ResetToFactory.Equals(PanelAnswer("DriveInFaultAskToContinueDialogBox"));
 
         public bool IsMotorRunning() => StatusBit(MotorRunningBit);
 
         public bool IsCurrentInjected() => StatusBit(CurrentInjectedBit);
 
-        public bool IsDeviceInCff2Fault() => StatusBit(Cff2FaultBit);
+        public bool IsDeviceInCff2Fault() =>
+            !StatusBit(Cff2FaultBit) || DialogBoxResult.Ok.Equals(PanelAnswer("DriveInCFF2FaultAskToContinueDialogBox"));
+
+        /// <summary>The user's answer to the panel, null when none is given.</summary>
+        private object PanelAnswer(string panelId) => _systemDeviceBrick?.FunctionManager?.DisplayComplexDialogBoxNoBorder(panelId)?[0];
 
         private bool StatusBit(uint bit) => ((Read(StatusWordAddress) ?? 0) & bit) != 0;
 

@@ -1,6 +1,8 @@
 using System.Linq;
 using ArchitectureLayer.Services;
 using CommonDtmServices;
+using CommonDtmShared.HandlerUtilities;
+using GUILibraryInterfaces.DialogBox;
 using Xunit;
 
 namespace AtsOptimum.Tests
@@ -114,20 +116,33 @@ namespace AtsOptimum.Tests
         [Fact]
         public void CheckOperationAllowedFollowsTheDriveStatus()
         {
-            var stopped = TestSystem.CreateWith("param.3201 = 4104");
-            var running = TestSystem.CreateWith("param.3201 = 12");
-            var notInFault = TestSystem.Create();
+            var healthy = TestSystem.Create();
+            var running = TestSystem.CreateWith("param.3201 = 4");
 
-            Assert.Equal(true, stopped.Run("CheckOperationAllowed", "Download")[0]);
-            Assert.Equal(true, stopped.Run("CheckOperationAllowed", "Connect")[0]);
+            Assert.Equal(true, healthy.Run("CheckOperationAllowed", "Download")[0]);
+            Assert.Equal(true, healthy.Run("CheckOperationAllowed", "Upload")[0]);
+            Assert.Equal(true, healthy.Run("CheckOperationAllowed", "Connect")[0]);
+            Assert.Equal(true, running.Run("CheckOperationAllowed", "Other")[0]);
             Assert.Equal(false, running.Run("CheckOperationAllowed", "Download")[0]);
-            Assert.Equal(false, running.Run("CheckOperationAllowed", "Upload")[0]);
-            Assert.Equal(false, notInFault.Run("CheckOperationAllowed", "Download")[0]);
-            Assert.Equal(true, notInFault.Run("CheckOperationAllowed", "Other")[0]);
 
-            Assert.Equal("Upload", running.Value(States + "ATB#CurrentDtmOperation"));
+            Assert.Equal("Download", running.Value(States + "ATB#CurrentDtmOperation"));
             Assert.Equal("Critical: Transfer aborted : some device(s) are running !", running.Kernel.ServicesManager.Notifications.Single());
-            Assert.Empty(notInFault.Kernel.ServicesManager.Notifications);
+            Assert.Empty(healthy.Kernel.ServicesManager.Notifications);
+        }
+
+        [Fact]
+        public void ADriveInFaultGoesOnOnlyWithTheUsersLeave()
+        {
+            var notAnswered = TestSystem.CreateWith("param.3201 = 8");
+            var reset = TestSystem.CreateWith("param.3201 = 8");
+            var cff2 = TestSystem.CreateWith("param.3201 = 4096");
+            reset.Functions.Answers["DriveInFaultAskToContinueDialogBox"] = DriveInFaultResultDialogBox.ResetToFactory;
+            cff2.Functions.Answers["DriveInCFF2FaultAskToContinueDialogBox"] = DialogBoxResult.Ok;
+
+            Assert.Equal(false, notAnswered.Run("CheckOperationAllowed", "Connect")[0]);
+            Assert.Equal(true, reset.Run("CheckOperationAllowed", "Download")[0]);
+            Assert.Equal(true, cff2.Run("CheckOperationAllowed", "Upload")[0]);
+            Assert.Equal(false, TestSystem.CreateWith("param.3201 = 4096").Run("CheckOperationAllowed", "Upload")[0]);
         }
 
         [Fact]

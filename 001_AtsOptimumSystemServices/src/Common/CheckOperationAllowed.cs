@@ -85,8 +85,8 @@ namespace AtsOptimumSystemServices.Common
                 }
                 else
                 {
-                    // Download needs the drive in configuration fault and then also a stopped
-                    // motor with no current injection.
+                    // Download needs the drive out of configuration fault (or the user's leave to
+                    // go on) and then also a stopped motor with no current injection.
                     result = this.deviceStatusHandler.IsDriveInConfigurationFault("Download");
                     if (result)
                     {
@@ -117,7 +117,8 @@ namespace AtsOptimumSystemServices.Common
             }
             else
             {
-                // Upload or Connect needs both a configuration fault and a CFF2 fault.
+                // Upload or Connect needs the drive out of both the configuration fault and the CFF2
+                // fault, or the user's leave to go on for each.
                 result = this.deviceStatusHandler.IsDriveInConfigurationFault(currentOperation) && this.deviceStatusHandler.IsDeviceInCff2Fault();
             }
             return result;
