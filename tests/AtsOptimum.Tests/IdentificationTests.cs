@@ -90,15 +90,16 @@ namespace AtsOptimum.Tests
         }
 
         [Fact]
-        public void AnEmptyReferenceStopsTheIdentification()
+        public void AReferenceOutsideTheCatalogueIsIdentifiedWithNoCurrent()
         {
-            var host = TestSystem.CreateWith("object.1 = \"\"");
+            var host = TestSystem.CreateWith("object.1 = \"ATS490D99Y\"");
 
-            Assert.Equal(false, host.Run("UpdateTopologyFromPhysical")[0]);
+            Assert.Equal(true, host.Run("UpdateTopologyFromPhysical")[0]);
 
-            Assert.Equal("Drive Vendor", host.Value(Temp + "Drive_VendorName"));
-            Assert.Equal(string.Empty, host.Value(Temp + "Drive_Product serial number"));
-            Assert.Equal(string.Empty, host.Value("MDL#Environment|CFG#ProjectInformation|ATB#DeviceName"));
+            Assert.Equal("ATS490D99Y", host.Value(Temp + "Drive_Displayed Reference"));
+            Assert.Equal(string.Empty, host.Value(Temp + "Drive_Nominal Current"));
+            Assert.Equal("2301ABC0042", host.Value(Temp + "Drive_Product serial number"));
+            Assert.Equal("Pump station 1", host.Value("MDL#Environment|CFG#ProjectInformation|ATB#DeviceName"));
         }
     }
 }

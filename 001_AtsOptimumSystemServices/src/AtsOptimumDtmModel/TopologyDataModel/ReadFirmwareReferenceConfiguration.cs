@@ -63,17 +63,12 @@ namespace AtsOptimumDtmModel.TopologyDataModel
         }
 
         /// <summary>
-        /// The rated current of a catalogue reference; a reference the catalogue does not hold throws
-        /// KeyNotFoundException.
+        /// The rated current of a catalogue reference; null for a reference the catalogue does not
+        /// hold, an empty or null one included.
         /// </summary>
         public string GetMaxCurrentForReference(string reference)
         {
-            var references = Collection.References.Values.FirstOrDefault(candidates => candidates.ContainsKey(reference));
-            if (references == null)
-            {
-                throw new KeyNotFoundException(reference);
-            }
-            return references[reference].MaxCurrent;
+            return reference == null ? null : Collection.References.Values.FirstOrDefault(candidates => candidates.ContainsKey(reference))?[reference].MaxCurrent;
         }
     }
 }
