@@ -49,7 +49,7 @@ namespace AtsOptimumSystemServices
 
         private const string OptionBoardId = "OB{0}";
         private const string OptionBoardModuleToLoadAttbPath = "MDL#Topology|CFG#System_Temp|CFG#{0}_Temp|CFG#{1}_Temp|ATB#DeviceModuleToLoad";
-        private const string OptionBoardCardTypeAttbPath = "MDL#Topology|CFG#System_Temp|CFG#{0}_Temp|CFG#{1}_Temp|PRM#{1}_Identification|ATB#{1}_CardType";
+        private const string OptionBoardCardTypeAttbPath = "MDL#Topology|CFG#System_Temp|CFG#{0}_Temp|PRM#{0}_Identification|ATB#{0}_O1CT";
         private const string Mlfa11AttributePath = "MDL#Topology|CFG#System_Temp|CFG#{0}_Temp|PRM#{0}_Identification|ATB#{0}_MLFA1";
         private const string SupportsCALAttributePath = "MDL#Topology|CFG#System_Temp|CFG#{0}_Temp|PRM#{0}_Identification|ATB#{0}_SupportsCAL";
         private const string OptionBoardSlotId = "1";

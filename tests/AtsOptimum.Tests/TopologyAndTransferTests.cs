@@ -66,17 +66,20 @@ namespace AtsOptimum.Tests
         }
 
         [Fact]
-        public void TheModulesToLoadFollowTheTopology()
+        public void TheModulesToLoadFollowTheIdentifiedTopology()
         {
             var host = TestSystem.Create();
-            host.Set(Temp + "PRM#Drive_Identification|ATB#Drive_VGP", 1);
-            host.Set(Temp + "CFG#OB1_Temp|PRM#OB1_Identification|ATB#OB1_CardType", "135");
+            var noBoard = TestSystem.CreateWith("object.138 = \"\"");
             var calBoard = TestSystem.Create();
-            calBoard.Set(Temp + "CFG#OB1_Temp|PRM#OB1_Identification|ATB#OB1_CardType", "135");
+            foreach (var system in new[] { host, noBoard, calBoard })
+            {
+                system.Run("UpdateTopologyFromPhysical");
+            }
             calBoard.Set(Temp + "PRM#Drive_Identification|ATB#Drive_SupportsCAL", "YES");
             calBoard.Set(Temp + "PRM#Drive_Identification|ATB#Drive_IsStandardMode", "YES");
 
             host.Run("GetDevicesModulesToLoad");
+            noBoard.Run("GetDevicesModulesToLoad");
             calBoard.Run("GetDevicesModulesToLoad");
 
             Assert.Equal("Drive.V2", host.Value(Temp + "ATB#DeviceModuleToLoad"));
@@ -84,8 +87,13 @@ namespace AtsOptimum.Tests
             Assert.Equal("AtsOptimumDtm.ServiceModule", host.Value(Temp + "CFG#Services_Temp|ATB#DeviceModuleToLoad"));
             Assert.Equal("NO", host.Value(Temp + "PRM#Drive_Identification|ATB#Drive_IsStandardMode"));
             Assert.Equal("YES", host.Value(Temp + "CFG#Services_Temp|PRM#Services_Identification|ATB#Services_ServiceModuleLoaded"));
+            Assert.Equal("None.v1", noBoard.Value(Temp + "CFG#OB1_Temp|ATB#DeviceModuleToLoad"));
             Assert.Equal(string.Empty, calBoard.Value(Temp + "ATB#DeviceModuleToLoad"));
             Assert.Equal(string.Empty, calBoard.Value(Temp + "CFG#OB1_Temp|ATB#DeviceModuleToLoad"));
+
+            host.Set(Current + "CFG#OB1_Current|ATB#DeviceModuleToLoad", "AtsOptimumDtm.OB.EtherNet.V1");
+            host.SystemBrick.ModeChangingBetweenStandardAndExpert = true;
+            Assert.Equal("AtsOptimumDtm.OB.EtherNet.V1", ((Dictionary<string, string>)host.Run("TopologyService")[1])["DEV#Drive$DEV#OB1"]);
         }
 
         [Fact]
