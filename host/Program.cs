@@ -104,7 +104,16 @@ namespace AtsOptimumHost
                     continue;
                 }
                 Console.WriteLine("Result of " + step[0] + ":");
-                Print(Run(host, step[0], step.Skip(1).ToArray()), "  ");
+                try
+                {
+                    Print(Run(host, step[0], step.Skip(1).ToArray()), "  ");
+                }
+                catch (ArgumentException refused)
+                {
+                    // An unknown service id, step or attribute path, as --set reports one.
+                    Console.Error.WriteLine(refused.Message);
+                    return 2;
+                }
                 step.Clear();
             }
 

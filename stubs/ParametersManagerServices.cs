@@ -120,8 +120,8 @@ namespace ParametersManager.Services
         protected virtual string GetDisplayModeValueFromRawValue(IAttribute attribute, string value) => value;
 
         /// <summary>
-        /// An enumeration takes one of its codes or labels; a number lies within the minimum and maximum;
-        /// a word fits only an attribute that holds text.
+        /// An enumeration takes one of its codes or labels; a number lies within the minimum and maximum
+        /// and fits the attribute's type; a word fits only an attribute that holds text.
         /// </summary>
         protected virtual bool IsValueInRangeOfAttribute(IAttribute attribute, string value)
         {
@@ -134,7 +134,22 @@ namespace ParametersManager.Services
             {
                 return (attribute as ValueAttribute)?.ValueType == typeof(string);
             }
-            return range == null || ((range.Min == null || number >= range.Min) && (range.Max == null || number <= range.Max));
+            return (range == null || ((range.Min == null || number >= range.Min) && (range.Max == null || number <= range.Max)))
+                && Storable(attribute, value);
+        }
+
+        /// <summary>Whether the attribute's type holds the value, as the conversion on writing needs.</summary>
+        private static bool Storable(IAttribute attribute, string value)
+        {
+            var type = (attribute as ValueAttribute)?.ValueType;
+            try
+            {
+                return type == null || !type.IsPrimitive || Convert.ChangeType(value, type, CultureInfo.InvariantCulture) != null;
+            }
+            catch (Exception exception) when (exception is FormatException || exception is OverflowException)
+            {
+                return false;
+            }
         }
 
         /// <summary>An enumeration takes a code or a label.</summary>

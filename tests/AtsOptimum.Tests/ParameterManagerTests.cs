@@ -53,14 +53,14 @@ namespace AtsOptimum.Tests
         }
 
         [Fact]
-        public void EditModeStepsTheRealValueAndRefusesAValueOutOfRange()
+        public void EditModeStepsTheRealValueAndRefusesAValueOutOfRangeOrOfAnotherType()
         {
             var host = TestSystem.Create();
 
             var result = host.Run(Service, "edit", Acceleration, "increment", Acceleration, "10.0",
-                "decrement", Acceleration, "10.0", "write", Acceleration, "60.1");
+                "decrement", Acceleration, "10.0", "write", Acceleration, "60.1", "write", Acceleration, "12.55");
 
-            Assert.Equal(new object[] { "10.0", "10.1", "9.9", false }, result);
+            Assert.Equal(new object[] { "10.0", "10.1", "9.9", false, false }, result);
             Assert.Equal("100", host.Value(Acceleration));
         }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using AtsOptimumSystemServices.HelpFileValidation;
 using CommonDtmServices.ExportTopology;
 using DD.SysDev.System;
 using Stubs;
@@ -175,6 +176,14 @@ namespace AtsOptimum.Tests
 
             Assert.Contains("MDL#DeviceParameters|CFG#RAM|PRM#ADD|ATB#Value=0", Encoding.UTF8.GetString(bytes));
             Assert.Null(refused[0]);
+        }
+
+        [Fact]
+        public void EveryListedHelpFootprintHasTheFormOfAComputedOne()
+        {
+            var footprints = AtsOptimumSetHelpFileFootPrintData.ProgrammingManualHashKeys.Values.Concat(AtsOptimumSetHelpFileFootPrintData.OnlineHelpHashKeys.Values);
+
+            Assert.All(footprints, footprint => Assert.Matches(@"^\{\d{1,3}(,\d{1,3}){31}\}$", footprint));
         }
 
         [Fact]
