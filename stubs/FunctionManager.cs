@@ -86,24 +86,17 @@ namespace DD.FM.Architecture
             Continue
         }
 
+        /// <summary>The stand-in host shows the type, title and hazard of the popup it is asked for.</summary>
         public SafetyParams(eSafetyType type, string title, ePopupButtonType buttons, string hazard, string avoidance, string consequence, string help)
         {
             Type = type;
             Title = title;
-            Buttons = buttons;
             Hazard = hazard;
-            Avoidance = avoidance;
-            Consequence = consequence;
-            Help = help;
         }
 
         public eSafetyType Type { get; }
         public string Title { get; }
-        public ePopupButtonType Buttons { get; }
         public string Hazard { get; }
-        public string Avoidance { get; }
-        public string Consequence { get; }
-        public string Help { get; }
 
         public override string ToString() => Type + " " + Title + ": " + Hazard;
     }
@@ -153,7 +146,6 @@ namespace GUILibraryInterfaces.DialogBox
     public enum DialogBoxStyle
     {
         Ok,
-        OkCancel,
         YesNo
     }
 }

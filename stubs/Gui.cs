@@ -89,8 +89,8 @@ namespace GUILibraryInterfaces.Common.ControlModel
         }
 
         /// <summary>
-        /// OK; OK and Cancel; or Yes and No. A button puts its answer in Result[0] and closes the box:
-        /// OK and Yes answer Ok, Cancel and No answer Cancel.
+        /// OK, or Yes and No. A button puts its answer in Result[0] and closes the box: OK and Yes
+        /// answer Ok, No answers Cancel.
         /// </summary>
         public DialogBoxStyle DialogBoxStyle
         {
@@ -111,10 +111,6 @@ namespace GUILibraryInterfaces.Common.ControlModel
                     case DialogBoxStyle.YesNo:
                         AddButton("buttonNo", "No", DialogBoxResult.Cancel);
                         AddButton("buttonYes", "Yes", DialogBoxResult.Ok);
-                        break;
-                    case DialogBoxStyle.OkCancel:
-                        AddButton("buttonCancel", "Cancel", DialogBoxResult.Cancel);
-                        AddButton("buttonOk", "OK", DialogBoxResult.Ok);
                         break;
                     default:
                         AddButton("buttonOk", "OK", DialogBoxResult.Ok);
@@ -280,7 +276,6 @@ namespace GUIDeviceLibrary.SafetyPopup
 
         public SafetyParams.eSafetyType SafetyType { get; private set; }
         public string Title { get; private set; }
-        public SafetyParams.ePopupButtonType Buttons { get; private set; }
 
         public string StatementOfHazard
         {
@@ -304,7 +299,6 @@ namespace GUIDeviceLibrary.SafetyPopup
         {
             SafetyType = type;
             Title = title;
-            Buttons = buttons;
             _signalWord.Text = type.ToString();
             _signalWord.BackColor = type == SafetyParams.eSafetyType.DANGER ? Color.Red
                 : type == SafetyParams.eSafetyType.WARNING ? Color.Orange

@@ -91,10 +91,7 @@ namespace ArchitectureLayer.Architecture.Attributes
     {
         public DefaultServiceAttribute(bool isDefault)
         {
-            IsDefault = isDefault;
         }
-
-        public bool IsDefault { get; }
     }
 }
 
@@ -123,7 +120,7 @@ namespace ArchitectureLayer.Services
         /// <summary>Every NotifyError and NotifyEvent, in order, as "Level: text" and "Event: name xml".</summary>
         public List<string> Notifications { get; } = new List<string>();
 
-        public CultureInfo UICulture { get; set; } = CultureInfo.InvariantCulture;
+        public CultureInfo UICulture { get; } = CultureInfo.InvariantCulture;
 
         public void Register(string serviceId, Service service) => _services[serviceId] = service;
 

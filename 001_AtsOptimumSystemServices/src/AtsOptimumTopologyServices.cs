@@ -4,6 +4,7 @@ using System.Text;
 using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
 using DD.SysDev.System;
+using DriveTransportServices;
 using ParametersManager.Valorizations.Parameters;
 using ParametersManager.Valorizations.Attributes;
 using AtsOptimumDtmModel.TopologyDataModel;

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AtsOptimumDtmModel.TopologyDataModel;
@@ -10,7 +12,7 @@ using Xunit;
 
 namespace AtsOptimum.Tests
 {
-    public class CompatibilityTests
+    public class CompatibilityTests : IDisposable
     {
         private const string Temp = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|PRM#Drive_Identification|ATB#";
         private const string ForwardCompatibility = "MDL#Environment|CFG#DeviceStates|PRM#ForwardCompatibility|ATB#value";
@@ -18,6 +20,8 @@ namespace AtsOptimum.Tests
         private const string NewerCompatibility = "object.3 = 00 00 00 00 00 00 00 00  01 EA 00 16 00 00 00 00 00 00 00 00 00 00 00 03 00 03 00 01 00 00 00 16 01 90 00 00 00 00 00 87 00 00  00 00 00 00";
         private const string FactoryCompatibility = "factory.object.3 = 00 00 00 00 00 00 00 00  01 EA 00 16 00 00 00 00 00 00 00 00 00 00 00 03 00 01 00 01 00 00 00 16 01 90 00 00 00 00 00 87 00 00  00 00 00 00";
         private const string SampleWords = "490,22,0,0,0,0,0,1,1,1,0,22,400,0,0,135,0";
+
+        private readonly List<string> _images = new List<string>();
 
         [Fact]
         public void CheckPhysicalReferenceAcceptsTheSampleDrive()
@@ -184,10 +188,13 @@ namespace AtsOptimum.Tests
             optionBoardDataHandler.UpdateOptionBoardReference();
         }
 
-        private static string Image(string words)
+        public void Dispose() => _images.ForEach(File.Delete);
+
+        private string Image(string words)
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file, words);
+            _images.Add(file);
             return file;
         }
     }

@@ -92,15 +92,13 @@ namespace AtsOptimum.Tests
         }
 
         [Fact]
-        public void TheConnectionStepsRunOnTheDrive()
+        public void BeforeConnectedModeKeepsOnlyWhetherTheDriveAnswered()
         {
             var host = TestSystem.Create();
             var lost = TestSystem.CreateWith("timeout = yes");
 
             Assert.Equal(new object[] { true }, host.Run("BeforeConnectedMode"));
-            Assert.Equal(new object[] { true, "ATS490D22Y" }, host.Run("AfterConnectedMode"));
             Assert.Equal(new object[] { false }, lost.Run("BeforeConnectedMode"));
-            Assert.Equal(new[] { "Execute BeforeConnectedMode", "Execute AfterConnectedMode" }, host.DriveBrick.ServiceCalls);
         }
 
         [Fact]

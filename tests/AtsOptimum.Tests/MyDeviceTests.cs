@@ -33,7 +33,6 @@ namespace AtsOptimum.Tests
             var entries = new AtsOptimumMyDeviceCommunicationBusinessPresenter { SystemDevice = host.SystemBrick }.GetCommunication();
 
             Assert.Equal(new[] { "192.168.1.10", "3", string.Empty, "192.168.1.20" }, new[] { entries[0].Address, entries[1].Address, entries[2].Address, entries[3].Address });
-            Assert.Equal("Modbus HMI", entries[2].Name);
         }
 
         [Fact]

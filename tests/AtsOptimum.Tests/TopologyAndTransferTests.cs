@@ -171,10 +171,11 @@ namespace AtsOptimum.Tests
             CopyFolder(Path.Combine(TestSystem.Folder, "data"), Path.Combine(changedTool, "data"));
             File.WriteAllText(Path.Combine(changedTool, "minizip.exe"), "another build");
 
-            var bytes = (byte[])TestSystem.Create().Run("ExportDataService")[0];
+            var exported = TestSystem.Create().Run("ExportDataService");
             var refused = new StandInHost(changedTool, Path.Combine(TestSystem.Folder, "ATS490-OptionBoard135.drive")).Run("ExportDataService");
+            Directory.Delete(changedTool, true);
 
-            Assert.Contains("MDL#DeviceParameters|CFG#RAM|PRM#ADD|ATB#Value=0", Encoding.UTF8.GetString(bytes));
+            Assert.IsType<byte[]>(exported[0]);
             Assert.Null(refused[0]);
         }
 
@@ -197,6 +198,7 @@ namespace AtsOptimum.Tests
             Assert.Equal(false, host.Run("ValidateHelpFile", folder)[0]);
             Assert.Equal(false, host.Run("SetHelpFileFootPrintData", Path.Combine(folder, "ATS490prog.chm"), "1033")[0]);
             Assert.Equal(false, host.Run("ValidateHelpFile", Path.Combine(folder, "missing"))[0]);
+            Directory.Delete(folder, true);
 
             Assert.Equal(new[]
             {

@@ -12,6 +12,7 @@ using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Model;
 using CommonParametersManager;
 using DD.SysDev.Architecture;
+using DD.SysDev;
 using ParametersManager.Services;
 using DD.FM.Architecture;
 using GUILibraryInterfaces.DataObjects.Common;

@@ -1,5 +1,6 @@
 using ArchitectureLayer.Architecture;
 using CommonDtmServices;
+using DD.SysDev;
 using DD.SysDev.Architecture;
 using DD.SysDev.System;
 using ParametersManager.Valorizations.Attributes;

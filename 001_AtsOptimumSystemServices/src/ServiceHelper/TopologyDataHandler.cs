@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Xml;
+using Tools;
 
 namespace AtsOptimumSystemServices.ServiceHelper
 {
