@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using AtsOptimumSystemServices.HelpFileValidation;
 using CommonDtmServices.ExportTopology;
+using DD.SysDev.Architecture;
 using DD.SysDev.System;
 using Stubs;
 using Xunit;
@@ -47,6 +48,31 @@ namespace AtsOptimum.Tests
             Assert.Equal("Warning: Warning : you are flashing a firmware different than the ATV version used to save the file, continue ?",
                 offlineBuild.Kernel.ServicesManager.Notifications.Single());
             Assert.Equal("3", offlineBuild.Drive.Setting("param.6001"));
+        }
+
+        [Fact]
+        public void ADownloadOfSeveralDevicesSucceedsOnlyWhenEachIsWrittenAndEndsEachOnesService()
+        {
+            var earlierFails = TestSystem.CreateWith("writable = no");
+            var laterThrows = TestSystem.Create();
+            AddDevice(earlierFails, args => new object[] { true });
+            var throwing = AddDevice(laterThrows, args => throw new InvalidOperationException());
+
+            Assert.Equal(new object[] { false }, earlierFails.Run("DownloadSystem"));
+            Assert.Equal(new object[] { false }, laterThrows.Run("DownloadSystem"));
+
+            Assert.Single(earlierFails.Functions.Shown);
+            Assert.Equal(new[] { "Init DownloadDevice", "Execute DownloadDevice", "End DownloadDevice" }, laterThrows.DriveBrick.ServiceCalls);
+            Assert.Equal(laterThrows.DriveBrick.ServiceCalls, throwing.ServiceCalls);
+        }
+
+        /// <summary>A second sub-device after the drive, with its own download service.</summary>
+        private static DeviceBrick AddDevice(StandInHost host, Func<object[], object[]> download)
+        {
+            var device = new DeviceBrick(host.Kernel, null, null);
+            device.AddDeviceService("DownloadDevice", download);
+            host.SystemBrick.SubDevices["DEV#Second"] = device;
+            return device;
         }
 
         [Fact]

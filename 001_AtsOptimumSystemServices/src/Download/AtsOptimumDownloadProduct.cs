@@ -147,11 +147,11 @@ namespace AtsOptimumSystemServices.Download
             try
             {
                 // Closes the download service on the last device that was started, even when the
-                // run was interrupted.
+                // run was interrupted; the earlier devices' services were closed in the loop.
                 this._currentDevice?.EndSynchronousDeviceService(DownloadDeviceServiceId, null);
 
-                // The success message appears only when the last transfer succeeded; failures give
-                // no notice here.
+                // The success message appears only when every transfer succeeded; failures give no
+                // notice here.
                 if (this._transferSucceeded && this._systemDeviceBrick != null && !this._systemDeviceBrick.IsPS3FDT())
                 {
                     var fdtToolIdentification = this._systemDeviceBrick.ExtraDataParametersManager.GetAttribute(FdtToolIdentificationPath);
@@ -190,7 +190,8 @@ namespace AtsOptimumSystemServices.Download
             }
             catch (Exception)
             {
-                // Unable to handle.
+                // A device that throws has not been written, so the run does not succeed.
+                this._transferSucceeded = false;
             }
         }
 
@@ -199,31 +200,37 @@ namespace AtsOptimumSystemServices.Download
         /// </summary>
         private void LaunchTransfer()
         {
-            // Reset so that a failed or empty run reports false.
+            // Reset so that a failed or empty run reports false, and so that no device of an
+            // earlier run is ended again.
             this._transferSucceeded = false;
+            this._currentDevice = null;
+            bool anyTransferFailed = false;
 
             if (this._systemDevice?.SubDevices != null &&
                     this._systemDevice.SubDevices.Count > 0)
             {
-                // Every sub-device is tried in turn; each result overwrites the flag, so only the
-                // outcome of the last device that returned a bool counts.
+                // Every sub-device is tried in turn; the run succeeds only when a device returned
+                // true and none returned false.
                 foreach (var brick in this._systemDevice.SubDevices.Values)
                 {
-                    // Stored before the init call, so AfterRun ends the service on this device
-                    // even if the init failed.
+                    // The previous device's service is ended before the next one starts. Stored
+                    // before the init call, so AfterRun ends the service on the last device even
+                    // if the init failed.
+                    this._currentDevice?.EndSynchronousDeviceService(DownloadDeviceServiceId, null);
                     this._currentDevice = brick;
 
                     if (brick.SynchronousServiceExists(DownloadDeviceServiceId) &&
                         brick.InitSynchronousDeviceService(DownloadDeviceServiceId, null))
                     {
                         var inPutArgs = brick.ExecuteSynchronousDeviceService(DownloadDeviceServiceId, null) as object[];
-                        // A missing or non-bool result leaves the previous device's flag in place.
+                        // A missing or non-bool result leaves the flag as the previous devices set it.
                         if (inPutArgs != null && inPutArgs.Length != 0)
                         {
                             var parameterValue = inPutArgs[0];
                             if (parameterValue is bool)
                             {
-                                this._transferSucceeded = (bool)parameterValue;
+                                anyTransferFailed = anyTransferFailed || !(bool)parameterValue;
+                                this._transferSucceeded = !anyTransferFailed;
                             }
                         }
                     }
