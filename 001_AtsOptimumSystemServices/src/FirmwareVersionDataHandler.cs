@@ -5,6 +5,7 @@ using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using DriveTransportServices.DriveTransportTypes;
 using AtsOptimumDtmModel.TopologyDataModel;
@@ -193,11 +194,9 @@ namespace AtsOptimumSystemServices
                 // value, possibly empty, unchanged.
                 if (supportedVersions != null && !supportedVersions.Contains(fwVersion))
                 {
-                    // Sort works in place on the returned list and uses ordinal string order, e.g.
-                    // "V10.2IEXX" sorts before "V9.1IEXX", so "highest" means last in string
-                    // order.
-                    supportedVersions.Sort();
-                    fwVersion = supportedVersions[supportedVersions.Count - 1];
+                    // "Highest" compares the numbers of "V<major>.<minor>IEXX", so "V10.2IEXX" is
+                    // above "V9.1IEXX"; the returned list keeps its order.
+                    fwVersion = supportedVersions.OrderBy(version => new Version(version.Substring(1, version.IndexOf("IE", StringComparison.Ordinal) - 1))).Last();
                 }
 
                 // Drive firmware is written before the display firmware; if the display read

@@ -1,3 +1,5 @@
+using System.IO;
+using Stubs;
 using Xunit;
 
 namespace AtsOptimum.Tests
@@ -36,6 +38,35 @@ namespace AtsOptimum.Tests
             Assert.Equal("1", host.Value("MDL#DeviceParameters|CFG#RAM|PRM#C1CT|ATB#Value"));
             Assert.Equal("Pump station 1", host.Value("MDL#Environment|CFG#ProjectInformation|ATB#DeviceName"));
             Assert.Equal(string.Empty, host.Value(Current + "Drive_Reference"));
+        }
+
+        [Fact]
+        public void AnUnsupportedFirmwareIsIdentifiedAsTheHighestSupportedOne()
+        {
+            var plugIn = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var data = Path.Combine(TestSystem.Folder, "data");
+            foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(plugIn, "data", file.Substring(data.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            var catalogue = Path.Combine(plugIn, "data", "TopologyFiles", "ReferenceFilterConfiguration");
+            File.WriteAllText(catalogue, File.ReadAllText(catalogue).Replace("</ReferenceFilterConfiguration>", "<Firmware version=\"V10.1IEXX\" /></ReferenceFilterConfiguration>"));
+            var drive = Path.Combine(plugIn, "firmware0905.drive");
+            File.WriteAllText(drive, File.ReadAllText(Path.Combine(TestSystem.Folder, "ATS490-OptionBoard135.drive")) + "object.2 = \"0905\"\n");
+            try
+            {
+                var host = new StandInHost(plugIn, drive);
+
+                Assert.Equal(true, host.Run("UpdateTopologyFromPhysical")[0]);
+
+                Assert.Equal("V10.1IEXX", host.Value(Temp + "Drive_Firmware Version"));
+            }
+            finally
+            {
+                Directory.Delete(plugIn, true);
+            }
         }
 
         [Fact]
