@@ -70,10 +70,10 @@ namespace AtsOptimumSystemServices
                 isValidRef = new ReadFirmwareReferenceConfiguration(_deviceBrickInstance.Kernel).ValidateReference(readReference);
                 if (!isValidRef)
                 {
-                    // The warning is shown only when the device brick is itself a
-                    // SystemDeviceBrick with a function manager; otherwise the result is returned
-                    // without a dialog.
-                    var systemBrickInstance = _deviceBrickInstance as SystemDeviceBrick;
+                    // The warning is shown through the system brick: the device brick's parent,
+                    // or the device brick itself when it is the system brick. Without a function
+                    // manager the result is returned without a dialog.
+                    var systemBrickInstance = (_systemBrickInstance ?? _deviceBrickInstance) as SystemDeviceBrick;
                     if (systemBrickInstance?.functionManager != null)
                     {
                         systemBrickInstance.functionManager.DisplayMessageDialogBox(

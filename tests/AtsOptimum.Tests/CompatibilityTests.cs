@@ -43,6 +43,10 @@ namespace AtsOptimum.Tests
 
             Assert.Contains("The drive firmware version or the reference is not known", unknown.Functions.Shown.Single());
             Assert.Equal("Critical: Drive type is unknown. Unable to upload drive !", otherFamily.Kernel.ServicesManager.Notifications.Single());
+
+            // The drive module's check, on the drive brick, warns through its system brick.
+            Assert.False(new ReferenceDataHandler(unknown.DriveBrick).ValidateDeviceReference());
+            Assert.Equal(2, unknown.Functions.Shown.Count);
         }
 
         [Fact]

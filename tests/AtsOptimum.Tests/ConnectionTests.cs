@@ -1,5 +1,6 @@
 using System.Linq;
 using ArchitectureLayer.Services;
+using AtsOptimumSystemServices.Common;
 using CommonDtmServices;
 using CommonDtmShared.HandlerUtilities;
 using GUILibraryInterfaces.DialogBox;
@@ -144,7 +145,7 @@ namespace AtsOptimum.Tests
         }
 
         [Fact]
-        public void CheckOperationAllowedRefusesASecondSessionAndAnUnreadableStatus()
+        public void CheckOperationAllowedRefusesASecondSessionAndAStatusItCannotRead()
         {
             var second = TestSystem.CreateWith("param.3201 = 4104", "param.64000 = 2");
             var unreadable = TestSystem.Create();
@@ -152,6 +153,7 @@ namespace AtsOptimum.Tests
 
             Assert.Equal(false, second.Run("CheckOperationAllowed", "Download")[0]);
             Assert.Equal(false, unreadable.Run("CheckOperationAllowed", "Connect")[0]);
+            Assert.Equal(false, new CheckOperationAllowed(TestSystem.Create().DriveBrick).Execute("Upload")[0]);
 
             Assert.StartsWith("Critical: For safety reasons only one download session", second.Kernel.ServicesManager.Notifications.Single());
             Assert.Equal("Critical: Failure reading the drive status", unreadable.Kernel.ServicesManager.Notifications.Single());

@@ -30,8 +30,8 @@ namespace AtsOptimumSystemServices.Common
         }
         protected override object[] DoExecute(params object[] arguments)
         {
-            // The result defaults to allowed, so an exception, a null or empty operation, or an
-            // unknown operation returns true.
+            // The result defaults to allowed, so a null or empty operation or an unknown operation
+            // returns true; an exception while checking returns false.
             object[] result = new object[] { true };
             string currentOperation = arguments[0] as string;
             bool allowed = true;
@@ -56,7 +56,8 @@ namespace AtsOptimumSystemServices.Common
             }
             catch (Exception)
             {
-                //Ignore
+                // The drive state is unknown, so the operation is refused.
+                allowed = false;
             }
             result[0] = allowed;
             return result;
@@ -109,7 +110,7 @@ namespace AtsOptimumSystemServices.Common
         {
             bool result = false;
             // Throws if the brick was not a SystemDeviceBrick, because the handler is then null;
-            // the exception in DoExecute yields true.
+            // the exception in DoExecute yields false.
             if (!this.deviceStatusHandler.CanReadDriveStatus())
             {
                 kernel.ServicesManager.NotifyError(ErrorLevel.Critical, Resources.ErrorReadingDriveStatus);

@@ -50,7 +50,7 @@ namespace AtsOptimumSystemServices.src.Identification
         /// </returns>
         protected override object[] DoExecute(params object[] arguments)
         {
-            // Starts as true, so an exception thrown before the first validation returns true.
+            // Starts as true; an exception in any validation returns false.
             var isCompatible = true;
             try
             {
@@ -69,7 +69,8 @@ namespace AtsOptimumSystemServices.src.Identification
             }
             catch (Exception)
             {
-                // Unable to handle.
+                // The device was not checked, so it is not reported compatible.
+                isCompatible = false;
             }
 
             return new object[] { isCompatible };
