@@ -68,8 +68,8 @@ namespace AtsOptimumSystemServices
                     if (devicesToBeUnloaded != null)
                     {
                         // Existing entries are never overwritten, so a module already chosen by
-                        // the base logic wins.
-                        if (!devicesToBeUnloaded.ContainsKey(_driveOB1Path))
+                        // the base logic wins; an empty module name is not added.
+                        if (!string.IsNullOrEmpty(moduleName) && !devicesToBeUnloaded.ContainsKey(_driveOB1Path))
                         {
                             devicesToBeUnloaded.Add(_driveOB1Path, moduleName);
                         }
@@ -80,7 +80,7 @@ namespace AtsOptimumSystemServices
                     }
                     if (devicesToBeLoaded != null)
                     {
-                        if (!devicesToBeLoaded.ContainsKey(_driveOB1Path))
+                        if (!string.IsNullOrEmpty(moduleName) && !devicesToBeLoaded.ContainsKey(_driveOB1Path))
                         {
                             devicesToBeLoaded.Add(_driveOB1Path, moduleName);
                         }

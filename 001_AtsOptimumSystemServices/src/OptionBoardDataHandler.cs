@@ -105,6 +105,7 @@ namespace AtsOptimumSystemServices
                         {
                             // An empty object value writes card type 0 and empty version, serial
                             // and checksum strings, which clears what an earlier read stored.
+                            this.O1ctType = optionCardType;
                             this.UpdateOptionBoardInformation(optionCardType, string.Empty, string.Empty, mlfAtype, string.Empty);
                         }
 

@@ -41,7 +41,8 @@ namespace AtsOptimumSystemServices.ControlPanel
             }
             catch (Exception)
             {
-                // Error => Do nothing
+                // Error => the state is unknown, RUN is not allowed
+                canRun = false;
             }
 
             return canRun;

@@ -54,8 +54,8 @@ namespace AtsOptimumSystemServices.DataToPrint
         protected override IList<TopologyDescriptor> TopologyDescriptors
         {
             // The list is rebuilt on every read. Any exception during population is swallowed and
-            // the rows added before it are still returned. For example, a missing drive attribute
-            // makes AsString throw on a null reference, and the report stops at that row.
+            // no list is returned, so no partial report is printed. For example, a missing drive
+            // attribute makes AsString throw on a null reference.
             get
             {
                 try
@@ -65,6 +65,7 @@ namespace AtsOptimumSystemServices.DataToPrint
                 catch (Exception)
                 {
                     // ERROR => no PrintData
+                    _topologyDescriptorsList = null;
                 }
 
                 return _topologyDescriptorsList;
@@ -127,6 +128,7 @@ namespace AtsOptimumSystemServices.DataToPrint
                     // This may be null. The three drive sections then add nothing, but the
                     // configurations section is still added.
                     _driveIdentification = driveCurrentConfiguration.GetParameter("Drive_Identification");
+                    _optionBoard1Identification = null;
 
                     var optionBoard1CurrentConfiguration = driveCurrentConfiguration.GetSubConfiguration("OB1_Current");
                     if (optionBoard1CurrentConfiguration != null)

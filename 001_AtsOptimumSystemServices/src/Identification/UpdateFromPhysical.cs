@@ -136,8 +136,7 @@ namespace AtsOptimumSystemServices.Identification
                     this._optionBoardIdentificationParamHandler.InitializeIdentificationParameters(this.parametersManager, CommonUtilities.TopologyModelEnum.CURRENT);
                 }
 
-                // Any exception in the read sequence is swallowed; status keeps whatever value it
-                // had reached, so a throw after a false step still reports false.
+                // Any exception in the read sequence is swallowed and reports false.
                 try
                 {
                     // Reads the compatibility data and updates the communication downgrade state.
@@ -236,6 +235,7 @@ namespace AtsOptimumSystemServices.Identification
                 catch (Exception)
                 {
                     // Not to handle
+                    status = false;
                 }
             }
 

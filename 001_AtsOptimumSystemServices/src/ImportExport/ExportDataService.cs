@@ -21,7 +21,7 @@ namespace AtsOptimumSystemServices.ImportExport
         {
             byte[] bytes = null;
             //Check the validity of the minizip.exe found in _BIN folder.
-            var execFilePath = Path.Combine(kernel?.GetFullAbsoluteBinPath(string.Empty), "minizip.exe");
+            var execFilePath = kernel == null ? null : Path.Combine(kernel.GetFullAbsoluteBinPath(string.Empty), "minizip.exe");
             if (!string.IsNullOrEmpty(execFilePath) && new ValidateDllCheckSum().ValidateChecksum(execFilePath, AtsOptimumDtmChecksumManager.AtsOptimumDtmChecksumManager.PossibleExeHashKeys))
             {
                 if (_systemDeviceBrick?.SubDevices != null && _systemDeviceBrick.SubDevices.Count > 0)

@@ -562,8 +562,11 @@ namespace AtsOptimumSystemServices.ServiceHelper
                         // The signature is the MD5 of the buffer sent, formatted as
                         // hyphen-separated hex pairs, for example "9E-10-7D-...". Advanced and
                         // basic boards record their signatures in separate slots.
-                        var byteArray =  System.Security.Cryptography.MD5.Create().ComputeHash(bufferToDownload);
-                        var signature = BitConverter.ToString(byteArray);
+                        string signature;
+                        using (var md5 = System.Security.Cryptography.MD5.Create())
+                        {
+                            signature = BitConverter.ToString(md5.ComputeHash(bufferToDownload));
+                        }
                         if (isAdvanceBoard)
                         {
                             DeviceConfigStateCounterUtility.UpdateOptionEthernetSignature(_configStateParameter,

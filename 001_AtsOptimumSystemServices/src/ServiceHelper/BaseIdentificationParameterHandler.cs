@@ -84,6 +84,7 @@ namespace AtsOptimumSystemServices.ServiceHelper
             }
             catch (Exception)
             {
+                identificationParamter = null;
             }
         }
 
