@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using AtsOptimumDtmKernelPresenters.ReferenceFilterRules.RuleFactory;
 using AtsOptimumDtmModel;
 using AtsOptimumDtmModel.TopologyDataModel;
@@ -90,6 +92,20 @@ namespace AtsOptimum.Tests
 
             Assert.Equal(new[] { "ATS490D17Y", "ATS490D22Y", "ATS490D32Y", "ATS490D38Y", "ATS490C11Y", "ATS490C14Y", "ATS490C17Y" },
                 _model.AvailableReferenceList);
+
+            // The other families follow in the order of their prefix, whatever the catalogue's order.
+            var catalogue = new FirmwareReferenceInfoCollection();
+            catalogue.FirmwareVersions.Add("V1.1IEXX");
+            catalogue.References["V1.1IEXX"] = new[] { "ATS490M20Y", "ATS490C14Y", "ATS490M10Y", "ATS490D22Y", "ATS490C11Y" }
+                .ToDictionary(reference => reference, reference => new ReferenceInfo { Reference = reference, MaxCurrent = "1" });
+            catalogue.OptionBoards["V1.1IEXX"] = new List<string>();
+            var model = new AtsOptimumDtmTopologyModel();
+            var rules = new ReferenceFilteringRulesFactory(model, catalogue).GetRulesManager();
+            rules.ExecuteRules("ResetTopologyRuleContext");
+            model.SearchedText = "ATS490";
+            rules.ExecuteRules("SearchReferenceRuleContext");
+
+            Assert.Equal(new[] { "ATS490D22Y", "ATS490C11Y", "ATS490C14Y", "ATS490M10Y", "ATS490M20Y" }, model.AvailableReferenceList);
         }
     }
 }

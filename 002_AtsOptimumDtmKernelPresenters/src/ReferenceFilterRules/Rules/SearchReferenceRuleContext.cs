@@ -78,7 +78,8 @@ namespace AtsOptimumDtmKernelPresenters.ReferenceFilterRules.Rules
 
         /// <summary>
         /// Orders references by their "ATS490" plus one letter prefix, putting the family ending in
-        /// "D" first, then falls back to plain comparison within the same family.
+        /// "D" first and the other families in prefix order, then falls back to plain comparison
+        /// within the same family.
         /// </summary>
         class ReferenceCompare : IComparer<string>
         {
@@ -102,8 +103,8 @@ namespace AtsOptimumDtmKernelPresenters.ReferenceFilterRules.Rules
                     {
                         Match compareValue1 = Regex.Match(str1, "ATS490[a-zA-Z]");
                         Match compareValue2 = Regex.Match(str2, "ATS490[a-zA-Z]");
-                        // When neither prefix ends in "D" but the prefixes differ, the result is
-                        // 0, so such references keep no defined order between families.
+                        // When neither prefix ends in "D" but the prefixes differ, the prefixes
+                        // decide, so the families keep one order whatever the input order.
                         if (_baseComparer.Compare(compareValue1.Value, compareValue2.Value) != 0)
                         {
                             if (compareValue1.ToString().EndsWith("D"))
@@ -118,7 +119,7 @@ namespace AtsOptimumDtmKernelPresenters.ReferenceFilterRules.Rules
                                 }
                                 else
                                 {
-                                    result = 0;
+                                    result = _baseComparer.Compare(compareValue1.Value, compareValue2.Value);
                                 }
                             }
                         }
