@@ -44,13 +44,7 @@ namespace AtsOptimum.Tests
         public void AnUnsupportedFirmwareIsIdentifiedAsTheHighestSupportedOne()
         {
             var plugIn = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            var data = Path.Combine(TestSystem.Folder, "data");
-            foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(plugIn, "data", file.Substring(data.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            TestSystem.CopyFolder(Path.Combine(TestSystem.Folder, "data"), Path.Combine(plugIn, "data"));
             var catalogue = Path.Combine(plugIn, "data", "TopologyFiles", "ReferenceFilterConfiguration");
             File.WriteAllText(catalogue, File.ReadAllText(catalogue).Replace("</ReferenceFilterConfiguration>", "<Firmware version=\"V10.1IEXX\" /></ReferenceFilterConfiguration>"));
             var drive = Path.Combine(plugIn, "firmware0905.drive");

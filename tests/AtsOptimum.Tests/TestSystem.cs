@@ -33,6 +33,16 @@ namespace AtsOptimum.Tests
             }
         }
 
+        public static void CopyFolder(string from, string to)
+        {
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(to, file.Substring(from.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
         /// <summary>The value of a model attribute, whichever model holds it.</summary>
         public static string Value(this StandInHost host, string path) =>
             (host.Topology.parameterManagerPort.GetAttribute(path)

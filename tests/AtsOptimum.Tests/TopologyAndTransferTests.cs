@@ -194,7 +194,7 @@ namespace AtsOptimum.Tests
         public void ProjectDataIsExportedOnlyWithAKnownZipTool()
         {
             var changedTool = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            CopyFolder(Path.Combine(TestSystem.Folder, "data"), Path.Combine(changedTool, "data"));
+            TestSystem.CopyFolder(Path.Combine(TestSystem.Folder, "data"), Path.Combine(changedTool, "data"));
             File.WriteAllText(Path.Combine(changedTool, "minizip.exe"), "another build");
 
             var exported = TestSystem.Create().Run("ExportDataService");
@@ -253,16 +253,6 @@ namespace AtsOptimum.Tests
                 aes.IV = new byte[16];
                 var data = Encoding.UTF8.GetBytes(text);
                 return Convert.ToBase64String(aes.IV.Concat(aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length)).ToArray());
-            }
-        }
-
-        private static void CopyFolder(string from, string to)
-        {
-            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(to, file.Substring(from.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
             }
         }
     }
